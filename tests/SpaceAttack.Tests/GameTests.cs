@@ -36,11 +36,7 @@ namespace SpaceAttack.Tests
             Frame();
         }
 
-        public void Dispose()
-        {
-            Xdotool("mouseup 1");
-            game.Dispose();
-        }
+        public void Dispose() => game.Dispose();
 
         T Get<T>(string name) => (T)typeof(Game1).GetField(name, Any).GetValue(game);
         void Set(string name, object value) => typeof(Game1).GetField(name, Any).SetValue(game, value);
