@@ -349,9 +349,11 @@ namespace SpaceAttack
             //Resettare le variabili
             vite = 3;
             Punti = 0;
-            // The ship goes back to its starting spot. Vel_Miss, Ritarda_Miss, Rit and Num_Miss
-            // are not reset, so a new game keeps the pace the last one reached.
+            // The ship goes back to its starting spot, and the difficulty to its starting values.
             Nave = new Vector2(450, 660);
+            Vel_Miss = 5;
+            Ritarda_Miss = 70;
+            Rit = 0;
 
             //Mostrare il menu
             Show_Menu = true;
