@@ -332,7 +332,7 @@ namespace SpaceAttack
                 // front, so the order flips every frame.
                 Vector2 temp = Vet_Miss.ElementAt(i);
                 Vet_Miss.Remove(temp); 
-                // Each pass adds 10 / Vel_Miss pixels: 10 at the starting speed of 5, 5 at 2, and
+                // Each pass adds 10 / Vel_Miss pixels: 2 at the starting speed of 5, 5 at 2, and
                 // 10 at the floor of 1. Lowering Vel_Miss therefore makes missiles fall faster.
                 temp.Y = temp.Y + 10 / Vel_Miss;
                 Vet_Miss.AddFirst(temp);
