@@ -76,9 +76,9 @@ namespace SpaceAttack
         protected override void Initialize()
         {
             //inizializzazione del titolo, dello schermo per l'avvio e della grafica
-            graphics.PreferredBackBufferWidth = 1024;
             // These 1024x768 sizes are the basis for the ship clamp, the star range and the menu
             // hit boxes.
+            graphics.PreferredBackBufferWidth = 1024;
             graphics.PreferredBackBufferHeight = 768;
             graphics.IsFullScreen = false;
             graphics.ApplyChanges();
